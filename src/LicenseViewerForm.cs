@@ -83,6 +83,9 @@ namespace ZalriRo
             lblStatus = new Label(); lblStatus.Text = IsAdmin() ? "Running as Administrator. Click 'Details' on any box." : "Tip: Run as Administrator for complete OEM/Office details."; lblStatus.Font = new Font("Segoe UI", 9F, FontStyle.Bold); lblStatus.ForeColor = IsAdmin() ? Color.FromArgb(40, 140, 60) : Color.FromArgb(180, 80, 0); lblStatus.Location = new Point(24, 466); lblStatus.AutoSize = true; Controls.Add(lblStatus);
             // Pressing Enter on the form triggers the copy-report button.
             AcceptButton = btnCopy;
+            // The worker thread posts its results with Invoke, which needs the window handle, so
+            // the handle is created now rather than when the form is first shown.
+            CreateHandle();
             // The first scan starts from the constructor, so the cards show "Scanning..." until
             // the worker thread posts its results.
             StartScan();
@@ -302,5 +305,90 @@ namespace ZalriRo
         /// </summary>
         [STAThread]
         static void Main() { Application.EnableVisualStyles(); Application.SetCompatibleTextRenderingDefault(false); Application.Run(new LicenseViewerForm()); }
+    }
+
+    /// <summary>
+    /// The clickable card behind each product: a rounded box with a soft vertical gradient whose
+    /// border turns navy while the pointer is over it and whose fill darkens while it is pressed.
+    /// AttachEvents lets a child label share that state, so pointing at or pressing the label
+    /// counts as pointing at or pressing the card.
+    /// </summary>
+    public class AeroBoxButton : Control
+    {
+        private bool hover, pressed;
+
+        public AeroBoxButton()
+        {
+            SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw | ControlStyles.UserPaint, true);
+            BackColor = Color.White; Cursor = Cursors.Hand; AttachEvents(this);
+        }
+
+        public void AttachEvents(Control c)
+        {
+            c.MouseEnter += (s, e) => SetState(true, pressed);
+            // Moving from the card onto one of its labels raises MouseLeave on the card, so the
+            // pointer's position decides whether the card is still hovered.
+            c.MouseLeave += (s, e) => SetState(ClientRectangle.Contains(PointToClient(Cursor.Position)), false);
+            c.MouseDown += (s, e) => { if (e.Button == MouseButtons.Left) SetState(true, true); };
+            c.MouseUp += (s, e) => SetState(hover, false);
+        }
+
+        private void SetState(bool isHover, bool isPressed) { if (hover == isHover && pressed == isPressed) return; hover = isHover; pressed = isPressed; Invalidate(); }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
+            Rectangle r = new Rectangle(0, 0, Width - 1, Height - 1); int d = 12;
+            using (GraphicsPath path = new GraphicsPath())
+            {
+                path.AddArc(r.X, r.Y, d, d, 180, 90); path.AddArc(r.Right - d, r.Y, d, d, 270, 90); path.AddArc(r.Right - d, r.Bottom - d, d, d, 0, 90); path.AddArc(r.X, r.Bottom - d, d, d, 90, 90); path.CloseFigure();
+                Color top = pressed ? Color.FromArgb(214, 226, 242) : hover ? Color.FromArgb(244, 248, 255) : Color.White;
+                Color bottom = pressed ? Color.FromArgb(190, 208, 232) : hover ? Color.FromArgb(214, 228, 248) : Color.FromArgb(234, 239, 246);
+                using (LinearGradientBrush brush = new LinearGradientBrush(r, top, bottom, LinearGradientMode.Vertical)) e.Graphics.FillPath(brush, path);
+                using (Pen pen = new Pen(hover || pressed ? Color.FromArgb(15, 45, 95) : Color.FromArgb(160, 175, 195))) e.Graphics.DrawPath(pen, path);
+            }
+        }
+    }
+
+    /// <summary>
+    /// One card's full details and its backup guide. The details sit in a read-only box with a
+    /// fixed-width font, so their space-aligned columns line up and a key can be selected and
+    /// copied.
+    /// </summary>
+    public class DetailForm : Form
+    {
+        public DetailForm(string title, string details, string explain, Icon icon)
+        {
+            Text = title; ClientSize = new Size(520, 400); StartPosition = FormStartPosition.CenterParent; FormBorderStyle = FormBorderStyle.FixedDialog; MaximizeBox = false; MinimizeBox = false; ShowInTaskbar = false; BackColor = Color.White;
+            if (icon != null) { Icon = icon; PictureBox pic = new PictureBox(); pic.Image = icon.ToBitmap(); pic.SizeMode = PictureBoxSizeMode.Zoom; pic.Location = new Point(472, 12); pic.Size = new Size(32, 32); Controls.Add(pic); }
+            Label lblTitle = new Label(); lblTitle.Text = title; lblTitle.UseMnemonic = false; lblTitle.Font = new Font("Segoe UI", 12F, FontStyle.Bold); lblTitle.ForeColor = Color.FromArgb(15, 45, 95); lblTitle.Location = new Point(16, 16); lblTitle.AutoSize = true; Controls.Add(lblTitle);
+            TextBox txtDetails = new TextBox(); txtDetails.Multiline = true; txtDetails.ReadOnly = true; txtDetails.WordWrap = false; txtDetails.ScrollBars = ScrollBars.Both; txtDetails.BackColor = Color.FromArgb(245, 248, 252); txtDetails.Font = new Font(FontFamily.GenericMonospace, 9F); txtDetails.Text = details; txtDetails.Location = new Point(16, 52); txtDetails.Size = new Size(488, 140); Controls.Add(txtDetails);
+            Label lblGuide = new Label(); lblGuide.Text = "Backup Guide"; lblGuide.Font = new Font("Segoe UI", 9.5F, FontStyle.Bold); lblGuide.ForeColor = Color.FromArgb(15, 45, 95); lblGuide.Location = new Point(16, 204); lblGuide.AutoSize = true; Controls.Add(lblGuide);
+            TextBox txtExplain = new TextBox(); txtExplain.Multiline = true; txtExplain.ReadOnly = true; txtExplain.ScrollBars = ScrollBars.Vertical; txtExplain.BorderStyle = BorderStyle.None; txtExplain.BackColor = Color.White; txtExplain.Font = new Font("Segoe UI", 9F); txtExplain.Text = explain; txtExplain.Location = new Point(16, 228); txtExplain.Size = new Size(488, 112); Controls.Add(txtExplain);
+            Panel separator = new Panel(); separator.BackColor = Color.FromArgb(160, 175, 195); separator.Location = new Point(16, 348); separator.Size = new Size(488, 2); Controls.Add(separator);
+            Button btnClose = new Button(); btnClose.Text = "Close"; btnClose.Font = new Font("Segoe UI", 9F, FontStyle.Bold); btnClose.DialogResult = DialogResult.OK; btnClose.Location = new Point(412, 358); btnClose.Size = new Size(92, 30); Controls.Add(btnClose);
+            // Focus starts on Close, so the details are not all selected when the dialog opens.
+            AcceptButton = btnClose; CancelButton = btnClose; ActiveControl = btnClose;
+        }
+    }
+
+    /// <summary>
+    /// Names the product as the main window's header does and shows the version read from the
+    /// executing assembly, so it always matches the build.
+    /// </summary>
+    public class AboutForm : Form
+    {
+        public AboutForm(Icon icon)
+        {
+            Text = "About IxdaLio"; ClientSize = new Size(400, 190); StartPosition = FormStartPosition.CenterParent; FormBorderStyle = FormBorderStyle.FixedDialog; MaximizeBox = false; MinimizeBox = false; ShowInTaskbar = false; BackColor = Color.White;
+            Panel headerPanel = new Panel(); headerPanel.BackColor = Color.FromArgb(15, 45, 95); headerPanel.Location = new Point(0, 0); headerPanel.Size = new Size(400, 68); Controls.Add(headerPanel);
+            if (icon != null) { Icon = icon; PictureBox pic = new PictureBox(); pic.Image = icon.ToBitmap(); pic.SizeMode = PictureBoxSizeMode.Zoom; pic.Location = new Point(352, 18); pic.Size = new Size(32, 32); headerPanel.Controls.Add(pic); }
+            Label lblBrand = new Label(); lblBrand.Text = "IxdaLio"; lblBrand.ForeColor = Color.White; lblBrand.Font = new Font("Segoe UI", 16F, FontStyle.Bold); lblBrand.Location = new Point(20, 10); lblBrand.AutoSize = true; headerPanel.Controls.Add(lblBrand);
+            Label lblDesc = new Label(); lblDesc.Text = "Windows / Office License & Key Viewer (Free Edition)"; lblDesc.UseMnemonic = false; lblDesc.ForeColor = Color.FromArgb(200, 215, 240); lblDesc.Font = new Font("Segoe UI", 9.5F, FontStyle.Regular); lblDesc.Location = new Point(22, 40); lblDesc.AutoSize = true; headerPanel.Controls.Add(lblDesc);
+            Label lblVersion = new Label(); lblVersion.Text = "Version " + Assembly.GetExecutingAssembly().GetName().Version; lblVersion.Font = new Font("Segoe UI", 9.5F, FontStyle.Bold); lblVersion.ForeColor = Color.FromArgb(30, 30, 30); lblVersion.Location = new Point(22, 88); lblVersion.AutoSize = true; Controls.Add(lblVersion);
+            Panel separator = new Panel(); separator.BackColor = Color.FromArgb(160, 175, 195); separator.Location = new Point(20, 132); separator.Size = new Size(360, 2); Controls.Add(separator);
+            Button btnOk = new Button(); btnOk.Text = "OK"; btnOk.Font = new Font("Segoe UI", 9F, FontStyle.Bold); btnOk.DialogResult = DialogResult.OK; btnOk.Location = new Point(292, 144); btnOk.Size = new Size(88, 30); Controls.Add(btnOk);
+            AcceptButton = btnOk; CancelButton = btnOk;
+        }
     }
 }
