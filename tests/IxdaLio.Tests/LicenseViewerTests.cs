@@ -74,11 +74,11 @@ namespace ZalriRo.Tests
 
         protected static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
 
-        protected static string[] Load(LicenseViewerForm f, string loader)
-        {
-            object[] args = new object[2]; typeof(LicenseViewerForm).GetMethod(loader, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, args);
-            return new[] { (string)args[0], (string)args[1] };
-        }
+        protected static void Rescan(LicenseViewerForm f) { Field<Button>(f, "btnScan").PerformClick(); WaitForScan(f); }
+
+        protected static string Text(LicenseViewerForm f, string label) { return Field<Label>(f, label).Text; }
+
+        protected static string Details(LicenseViewerForm f, string field) { return Field<string>(f, field).Replace("\r", ""); }
     }
 
     public class WindowTests : Machine
@@ -107,9 +107,9 @@ namespace ZalriRo.Tests
         {
             OnForm(f =>
             {
-                Assert.Equal("Windows 11 Pro", Field<Label>(f, "lblWinTitle").Text);
-                Assert.Equal("Key Found: QMTR4-GHDB7-9VPXC-2KJW6-Y8F3T", Field<Label>(f, "lblOemSub").Text);
-                Assert.StartsWith("Office 21", Field<Label>(f, "lblOffSub").Text);
+                Assert.Equal("Windows 11 Pro", Text(f, "lblWinTitle"));
+                Assert.Equal("Key Found: QMTR4-GHDB7-9VPXC-2KJW6-Y8F3T", Text(f, "lblOemSub"));
+                Assert.StartsWith("Office 21", Text(f, "lblOffSub"));
                 Assert.Equal("Refresh Scan", Field<Button>(f, "btnScan").Text);
             });
         }
@@ -124,9 +124,9 @@ namespace ZalriRo.Tests
                 // The first scan reads its data and then waits for this thread to take its results.
                 Thread.Sleep(500); Wmi("SoftwareLicensingService", "OA3xOriginalProductKey=BBBBB-CCCCC-DDDDD-FFFFF-GGGGG");
                 Menu(f, "Scan Licenses").PerformClick(); WaitForScan(f); Thread.Sleep(300); Application.DoEvents();
-                Assert.Equal("Key Found: QMTR4-GHDB7-9VPXC-2KJW6-Y8F3T", Field<Label>(f, "lblOemSub").Text);
+                Assert.Equal("Key Found: QMTR4-GHDB7-9VPXC-2KJW6-Y8F3T", Text(f, "lblOemSub"));
                 Menu(f, "Scan Licenses").PerformClick(); WaitForScan(f);
-                Assert.Equal("Key Found: BBBBB-CCCCC-DDDDD-FFFFF-GGGGG", Field<Label>(f, "lblOemSub").Text);
+                Assert.Equal("Key Found: BBBBB-CCCCC-DDDDD-FFFFF-GGGGG", Text(f, "lblOemSub"));
             });
         }
 
@@ -172,6 +172,67 @@ namespace ZalriRo.Tests
                 Assert.StartsWith("AboutForm|", about); Assert.Contains("IxdaLio", about); Assert.Contains("Version " + typeof(LicenseViewerForm).Assembly.GetName().Version, about);
                 Menu(f, "Exit").PerformClick();
                 Assert.True(f.IsDisposed);
+            });
+        }
+    }
+
+    public class ScanTests : Machine
+    {
+        [Fact]
+        public void WindowsScanReadsEditionIdAndKey()
+        {
+            OnForm(f =>
+            {
+                Assert.Equal("Windows 11 Pro", Text(f, "lblWinTitle"));
+                Assert.Contains("Product ID  : 00330-80000-00000-AA123\nProduct Key : BXRT7-N4QKH-W9CJ3-DYM6P-2FGV8\n", Details(f, "winDetails"));
+                Registry("CurrentBuild", "19045"); Registry("DigitalProductId", DigitalId("BCDFG-HJKMP-QRTVW-XY234-6789B")); Rescan(f);
+                Assert.Equal("Windows 10 Pro", Text(f, "lblWinTitle"));
+                Assert.Contains("Product Key : BCDFG-HJKMP-QRTVW-XY234-6789B\n", Details(f, "winDetails"));
+                Registry("DigitalProductId", new byte[66]); Rescan(f);
+                Assert.Contains("Product Key : Unavailable\n", Details(f, "winDetails"));
+            });
+        }
+
+        [Theory]
+        [InlineData("OEM_DM RETAIL channel", "1", "Channel: OEM  |  Status: Licensed (Activated)")]
+        [InlineData("RETAIL VOLUME channel", "0", "Channel: Retail  |  Status: Unlicensed")]
+        [InlineData("VOLUME_KMSCLIENT channel", "9", "Channel: Volume / KMS  |  Status: Unknown (9)")]
+        public void WindowsScanTakesTheFirstWindowsProductWithAKey(string description, string status, string expected)
+        {
+            Wmi("SoftwareLicensingProduct", "Name=Windows(R), Education edition\nDescription=OEM channel\nLicenseStatus=1\n\nName=Office 21\nDescription=OEM channel\nLicenseStatus=1\nPartialProductKey=W7TQ9\n\n" +
+                "Name=Windows(R), Professional edition\nDescription=" + description + "\nLicenseStatus=" + status + "\nPartialProductKey=2FGV8\n\nName=Windows(R), Home edition\nDescription=OEM channel\nLicenseStatus=1\nPartialProductKey=3QX7K");
+            OnForm(f => Assert.Equal(expected, Text(f, "lblWinSub")));
+        }
+
+        [Fact]
+        public void OemScanFindsTheFirmwareKeyOrNone()
+        {
+            OnForm(f =>
+            {
+                Assert.StartsWith("OEM BIOS Key: QMTR4-GHDB7-9VPXC-2KJW6-Y8F3T\n", Details(f, "oemDetails"));
+                foreach (string service in new[] { "OA3xOriginalProductKey=   ", "Version=10.0.22631" })
+                {
+                    Wmi("SoftwareLicensingService", service); Rescan(f);
+                    Assert.Equal("None / Not Embedded (Assembled or Retail PC)", Text(f, "lblOemSub"));
+                    Assert.Equal("No OEM product key is embedded in the motherboard BIOS/UEFI.", Details(f, "oemDetails"));
+                }
+            });
+        }
+
+        [Fact]
+        public void OfficeScanListsBothClasses()
+        {
+            OnForm(f =>
+            {
+                Assert.Equal("Office 21, ProPlus2021R_Retail edition (Channel: Retail, Last 5: W7TQ9)", Text(f, "lblOffSub"));
+                Assert.Equal("Product     : Office 21, ProPlus2021R_Retail edition\nChannel     : Retail\nPartial Key : XXXXX-XXXXX-XXXXX-XXXXX-W7TQ9\nStatus      : Licensed (Activated)\n" + new string('-', 50) +
+                    "\nProduct     : Office 15, ProPlusVL_KMS_Client edition\nChannel     : Volume / KMS\nPartial Key : XXXXX-XXXXX-XXXXX-XXXXX-X4R7K\nStatus      : Notification (Expired / Trial)\n" + new string('-', 50), Details(f, "offDetails"));
+                // With the first class gone its query throws, and the second class is still read.
+                Wmi("SoftwareLicensingProduct", null); Rescan(f);
+                Assert.StartsWith("Office 15, ProPlusVL_KMS_Client edition (Channel: Volume / KMS", Text(f, "lblOffSub"));
+                Wmi("OfficeSoftwareProtectionProduct", null); Rescan(f);
+                Assert.Equal("Not Detected", Text(f, "lblOffSub"));
+                Assert.Equal("No activated Microsoft Office license detected.", Details(f, "offDetails"));
             });
         }
     }
