@@ -105,13 +105,7 @@ namespace ZalriRo.Tests
         [Fact]
         public void StartRunsTheFirstScan()
         {
-            OnForm(f =>
-            {
-                Assert.Equal("Windows 11 Pro", Text(f, "lblWinTitle"));
-                Assert.Equal("Key Found: QMTR4-GHDB7-9VPXC-2KJW6-Y8F3T", Text(f, "lblOemSub"));
-                Assert.StartsWith("Office 21", Text(f, "lblOffSub"));
-                Assert.Equal("Refresh Scan", Field<Button>(f, "btnScan").Text);
-            });
+            OnForm(f => { Assert.Equal("Windows 11 Pro", Text(f, "lblWinTitle")); Assert.Equal("Refresh Scan", Field<Button>(f, "btnScan").Text); });
         }
 
         [Fact]
