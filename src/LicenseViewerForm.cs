@@ -5,7 +5,8 @@
  * title and subtitle through out parameters and also writes the shared details and explanation
  * fields. Those fields are later read by the Details dialogs and by the copy-report button. The
  * isBusy flag links the two sides: it is set when a scan starts and cleared on the UI thread once
- * the labels are updated, and while it is set the cards open no dialogs.
+ * the labels are updated, and while it is set the cards open no dialogs and the copy button
+ * copies nothing.
  */
 using System;
 using System.Drawing;
@@ -67,15 +68,17 @@ namespace ZalriRo
 
             // The three cards sit 90 pixels apart (y = 136, 226, 316), each 80 high. Each handler
             // reads its details field when the click happens, not when the card is built, so it
-            // shows the latest scan result, and it does nothing while a scan is running.
-            cardWin = CreateCard(24, 136, out lblWinTitle, out lblWinSub, "Windows Operating System", "Scanning...", (s, e) => { if(!isBusy) new DetailForm("Windows OS License", winDetails, winExplain, appIcon).ShowDialog(this); }); Controls.Add(cardWin);
-            cardOem = CreateCard(24, 226, out lblOemTitle, out lblOemSub, "BIOS / UEFI Embedded OEM Key", "Scanning...", (s, e) => { if(!isBusy) new DetailForm("BIOS / UEFI OEM Key", oemDetails, oemExplain, appIcon).ShowDialog(this); }); Controls.Add(cardOem);
-            cardOffice = CreateCard(24, 316, out lblOffTitle, out lblOffSub, "Microsoft Office", "Scanning...", (s, e) => { if(!isBusy) new DetailForm("Microsoft Office License", offDetails, offExplain, appIcon).ShowDialog(this); }); Controls.Add(cardOffice);
+            // shows the latest scan result, and it does nothing while a scan is running. A dialog
+            // shown with ShowDialog is only hidden when it closes, so each one is disposed here.
+            cardWin = CreateCard(24, 136, out lblWinTitle, out lblWinSub, "Windows Operating System", "Scanning...", (s, e) => { if(!isBusy) using (DetailForm f = new DetailForm("Windows OS License", winDetails, winExplain, appIcon)) f.ShowDialog(this); }); Controls.Add(cardWin);
+            cardOem = CreateCard(24, 226, out lblOemTitle, out lblOemSub, "BIOS / UEFI Embedded OEM Key", "Scanning...", (s, e) => { if(!isBusy) using (DetailForm f = new DetailForm("BIOS / UEFI OEM Key", oemDetails, oemExplain, appIcon)) f.ShowDialog(this); }); Controls.Add(cardOem);
+            cardOffice = CreateCard(24, 316, out lblOffTitle, out lblOffSub, "Microsoft Office", "Scanning...", (s, e) => { if(!isBusy) using (DetailForm f = new DetailForm("Microsoft Office License", offDetails, offExplain, appIcon)) f.ShowDialog(this); }); Controls.Add(cardOffice);
 
             btnScan = new Button(); btnScan.Text = "Refresh Scan"; btnScan.Font = new Font("Segoe UI", 9.5F, FontStyle.Bold); btnScan.UseVisualStyleBackColor = true; btnScan.Location = new Point(24, 412); btnScan.Size = new Size(235, 36); btnScan.Cursor = Cursors.Hand; btnScan.Click += (s, e) => StartScan(); Controls.Add(btnScan);
             // Builds the report from the three details fields at click time, so it reflects
-            // whatever the most recent finished scan stored.
-            btnCopy = new Button(); btnCopy.Text = "Copy Full Report"; btnCopy.Font = new Font("Segoe UI", 9.5F, FontStyle.Bold); btnCopy.UseVisualStyleBackColor = true; btnCopy.Location = new Point(275, 412); btnCopy.Size = new Size(235, 36); btnCopy.Cursor = Cursors.Hand; btnCopy.Click += (s, e) => { string full = "[WINDOWS OS]\r\n" + winDetails + "\r\n\r\n[OEM BIOS KEY]\r\n" + oemDetails + "\r\n\r\n[MICROSOFT OFFICE]\r\n" + offDetails; Clipboard.SetText(full); MessageBox.Show("Full license report copied to clipboard!", "IxdaLio", MessageBoxButtons.OK, MessageBoxIcon.Information); }; Controls.Add(btnCopy);
+            // whatever the most recent finished scan stored. While a scan runs the loaders are
+            // rewriting those fields, so the button then does nothing, as the cards do.
+            btnCopy = new Button(); btnCopy.Text = "Copy Full Report"; btnCopy.Font = new Font("Segoe UI", 9.5F, FontStyle.Bold); btnCopy.UseVisualStyleBackColor = true; btnCopy.Location = new Point(275, 412); btnCopy.Size = new Size(235, 36); btnCopy.Cursor = Cursors.Hand; btnCopy.Click += (s, e) => { if (isBusy) return; string full = "[WINDOWS OS]\r\n" + winDetails + "\r\n\r\n[OEM BIOS KEY]\r\n" + oemDetails + "\r\n\r\n[MICROSOFT OFFICE]\r\n" + offDetails; Clipboard.SetText(full); MessageBox.Show("Full license report copied to clipboard!", "IxdaLio", MessageBoxButtons.OK, MessageBoxIcon.Information); }; Controls.Add(btnCopy);
 
             Panel footerSeparator = new Panel(); footerSeparator.BackColor = Color.FromArgb(160, 175, 195); footerSeparator.Location = new Point(24, 456); footerSeparator.Size = new Size(486, 2); Controls.Add(footerSeparator);
             // IsAdmin is evaluated twice, once for the text and once for the colour. Both calls
@@ -130,7 +133,8 @@ namespace ZalriRo
                 string offT = "Microsoft Office", offS = "Not Detected"; LoadOfficeInfo(out offT, out offS);
 
                 // If the form has already been disposed, the results are dropped, the label
-                // updates are skipped and isBusy stays set.
+                // updates are skipped and isBusy stays set. The same happens when the form closes
+                // after this check, because Invoke then throws.
                 if (!IsDisposed)
                 {
                     MethodInvoker ui = delegate
@@ -139,8 +143,10 @@ namespace ZalriRo
                         btnScan.Enabled = true; btnScan.Text = "Refresh Scan"; isBusy = false;
                     };
                     // Invoke marshals the label and button updates back to the UI thread that owns
-                    // those controls.
-                    Invoke(ui);
+                    // those controls. It throws InvalidOperationException, or ObjectDisposedException
+                    // which derives from it, once the handle is gone, and an exception left unhandled
+                    // on this thread would end the whole process.
+                    try { Invoke(ui); } catch (InvalidOperationException) { }
                 }
             }) { IsBackground = true }.Start();
         }
