@@ -187,13 +187,12 @@ namespace ZalriRo
             string licenseType = "Unknown";
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Name, Description, LicenseStatus, PartialProductKey FROM SoftwareLicensingProduct WHERE PartialProductKey IS NOT NULL");
                 // Only the first returned product whose Name contains "WINDOWS" is used, then the
                 // loop breaks. The channel comes from Description, checked in order OEM, then
                 // Retail, then Volume or KMS, so a description containing both "OEM" and "RETAIL"
                 // reports OEM. If no entry matches, the subtitle stays "Unknown" and no Channel or
                 // Status lines are added.
-                using (searcher) { foreach (ManagementObject mo in searcher.Get()) { string productName = mo["Name"] != null ? mo["Name"].ToString() : ""; if (productName.ToUpper().Contains("WINDOWS")) { string desc = mo["Description"] != null ? mo["Description"].ToString() : ""; if (desc.ToUpper().Contains("OEM")) licenseType = "OEM"; else if (desc.ToUpper().Contains("RETAIL")) licenseType = "Retail"; else if (desc.ToUpper().Contains("VOLUME") || desc.ToUpper().Contains("KMS")) licenseType = "Volume / KMS"; int lStatus = mo["LicenseStatus"] != null ? Convert.ToInt32(mo["LicenseStatus"]) : 0; string sText = GetLicenseStatusText(lStatus); sb.AppendLine("Channel     : " + licenseType); sb.AppendLine("Status      : " + sText); shortSub = "Channel: " + licenseType + "  |  Status: " + sText; break; } } }
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Name, Description, LicenseStatus, PartialProductKey FROM SoftwareLicensingProduct WHERE PartialProductKey IS NOT NULL")) { foreach (ManagementObject mo in searcher.Get()) { string productName = mo["Name"] != null ? mo["Name"].ToString() : ""; if (productName.ToUpper().Contains("WINDOWS")) { string desc = mo["Description"] != null ? mo["Description"].ToString() : ""; if (desc.ToUpper().Contains("OEM")) licenseType = "OEM"; else if (desc.ToUpper().Contains("RETAIL")) licenseType = "Retail"; else if (desc.ToUpper().Contains("VOLUME") || desc.ToUpper().Contains("KMS")) licenseType = "Volume / KMS"; int lStatus = mo["LicenseStatus"] != null ? Convert.ToInt32(mo["LicenseStatus"]) : 0; string sText = GetLicenseStatusText(lStatus); sb.AppendLine("Channel     : " + licenseType); sb.AppendLine("Status      : " + sText); shortSub = "Channel: " + licenseType + "  |  Status: " + sText; break; } } }
             }
             catch { }
             // TrimEnd removes the trailing line break left by the last AppendLine.
@@ -210,10 +209,9 @@ namespace ZalriRo
             oemExplain = "Branded laptops and desktops (HP, Dell, Lenovo, etc.) come with a factory Windows key stored inside the BIOS chip.\r\n\r\nIf a key is shown here, you do NOT need to write it down—Windows will automatically read it from the motherboard during a fresh installation.";
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT OA3xOriginalProductKey FROM SoftwareLicensingService");
                 // The key is trimmed, and the first non-empty value ends the loop. That full value
                 // appears in both the subtitle and the details.
-                using (searcher) { foreach (ManagementObject mo in searcher.Get()) { string key = mo["OA3xOriginalProductKey"] != null ? mo["OA3xOriginalProductKey"].ToString().Trim() : ""; if (!string.IsNullOrEmpty(key)) { shortSub = "Key Found: " + key; oemDetails = "OEM BIOS Key: " + key + "\r\n\r\nThis key is permanently embedded in your motherboard firmware."; break; } } }
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT OA3xOriginalProductKey FROM SoftwareLicensingService")) { foreach (ManagementObject mo in searcher.Get()) { string key = mo["OA3xOriginalProductKey"] != null ? mo["OA3xOriginalProductKey"].ToString().Trim() : ""; if (!string.IsNullOrEmpty(key)) { shortSub = "Key Found: " + key; oemDetails = "OEM BIOS Key: " + key + "\r\n\r\nThis key is permanently embedded in your motherboard firmware."; break; } } }
             }
             catch { }
         }
@@ -230,8 +228,7 @@ namespace ZalriRo
             {
                 try
                 {
-                    ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Name, Description, LicenseStatus, PartialProductKey FROM " + table + " WHERE PartialProductKey IS NOT NULL");
-                    using (searcher)
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Name, Description, LicenseStatus, PartialProductKey FROM " + table + " WHERE PartialProductKey IS NOT NULL"))
                     {
                         foreach (ManagementObject mo in searcher.Get())
                         {
