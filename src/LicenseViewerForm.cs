@@ -128,9 +128,9 @@ namespace ZalriRo
             // form closes.
             new Thread(() =>
             {
-                string wTitle = "Windows OS", wSub = "Unknown"; LoadWindowsInfo(out wTitle, out wSub);
-                string oTitle = "BIOS / UEFI Embedded OEM Key", oSub = "Not Embedded"; LoadOemInfo(out oTitle, out oSub);
-                string offT = "Microsoft Office", offS = "Not Detected"; LoadOfficeInfo(out offT, out offS);
+                string wTitle, wSub; LoadWindowsInfo(out wTitle, out wSub);
+                string oTitle, oSub; LoadOemInfo(out oTitle, out oSub);
+                string offT, offS; LoadOfficeInfo(out offT, out offS);
 
                 // If the form has already been disposed, the results are dropped, the label
                 // updates are skipped and isBusy stays set. The same happens when the form closes
